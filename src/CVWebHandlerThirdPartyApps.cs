@@ -22,7 +22,7 @@ namespace GALLANIX.WebServer.Handlers
 
         public CommcellMetadata exchangeCertificate(int userId, ExchangeCertificateReq req)
         {
-            CommServe.commcells.RemoveAll(commcell => commcell.commcellMetadata.commcellGUID == req.commcellMetadata.commcellGUID);
+            CommServe.commcells.Remove(FindCommcell(req.commcellMetadata.commcellGUID, req.commcellMetadata.commcellId));
             CommServe.commcells.Add(new ServiceCommcell { commcellMetadata = req.commcellMetadata });
             return CommServe.commcell;
         }

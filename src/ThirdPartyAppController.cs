@@ -309,7 +309,7 @@ namespace GALLANIX.WebServer.Controllers
                     return AppMsg.CCAccountType._eRackspaceCloud;
                 case 32:
                     return AppMsg.CCAccountType.eOpenStack;
-                case 62:
+                case 64:
                     return AppMsg.CCAccountType.eAmazonS3Aws;
                 case 128:
                     return AppMsg.CCAccountType.eAccountTypeCC;

@@ -29,7 +29,7 @@ namespace GALLANIX.WebServer.Controllers
         {
             get
             {
-                return (int)WebSessionInfo.LocaleId;
+                return WebSessionInfo.LocaleId;
             }
         }
         public ThirdPartyAppController(IServiceProvider provider) :
@@ -211,9 +211,7 @@ namespace GALLANIX.WebServer.Controllers
         [HttpPost("CloudConnector/Application/Login")]
         public IActionResult GetAllCloudConnectorAppsForLogin([FromBody] AppMsg.CCGetApplicationInfoReq req)
         {
-            int appType = 0;
-
-            appType = (int)req.appType;
+            int appType = (int)req.appType;
             if(req.sourceWebconsoleUrl == null || !(req.sourceWebconsoleUrl.Length > 0))
             {
                 Logger.Write(Severity.error, "No Source Webconsole URL found. Rejecting Request for Oauth Apps. ", "GetAllCloudConnectorAppsForLogin", 267);
@@ -221,22 +219,20 @@ namespace GALLANIX.WebServer.Controllers
             }
             Logger.Write(Severity.error, "Source URL in XML : [" + req.sourceWebconsoleUrl + "] , WebSession ClientIP : [" + WebSessionInfo.ClientIP + "]", "GetAllCloudConnectorAppsForLogin", 271);
             CVWebHandlerThirdPartyApps cVWebHandlerThirdPartyApps = new CVWebHandlerThirdPartyApps();
-            CheckCredentialResp resp    =  cVWebHandlerThirdPartyApps.GetAllOAuthAppsForLogin(req.sourceWebconsoleUrl, appType); 
-            return Ok(resp);
+            return Ok(cVWebHandlerThirdPartyApps.GetAllOAuthAppsForLogin(req.sourceWebconsoleUrl, appType));
         }
         [HttpPost("CCloudConnector/Application/{appId}")]
         public IActionResult GetCloudConnectorApp(string appId)
         {
             Logger.Write(Severity.info, "GetCloudConnectorApp hit....", "GetCloudConnectorApp", 282);
 
-            int providerId = 0;
             var req = new AppMsg.CCGetApplicationInfoReq();
             Logger.Write(Severity.info, "Forming Request", "GetCloudConnectorApp", 286);
             List<String> appdIDs = new List<string>();
             appdIDs.Add((appId == null) ? "" : appId); 
 
             req.propLevel = AppMsg.ListPropertyLevels.kListProperties;
-            req.providerId = getEnumValForProviderId(providerId);
+            req.providerId = AppMsg.CCAccountType.eAccountTypeNone;
             req.appType = AppMsg.CloudApplicationType.kCloudAppTypeControlPanel;
             req.appIds = appdIDs;
             Logger.Write(Severity.info, "Sending Request", "GetCloudConnectorApp", 294);
@@ -250,14 +246,12 @@ namespace GALLANIX.WebServer.Controllers
         {
             Logger.Write(Severity.debug, "Get  Cloud Connector App via post", "GetCloudConnectorAppForPost", 305);
 
-            string appId = "";
-            string appSecret = "";
-            appId = req.appIds.First<String>(); 
+            string appId = req.appIds.First();
             AppMsg.GenericEntityResponse error = new AppMsg.GenericEntityResponse(); 
             CVWebHandlerThirdPartyApps cVWebHandlerThirdPartyApps = new CVWebHandlerThirdPartyApps();
-            if (cVWebHandlerThirdPartyApps.GetSecretForApp(appId, out appSecret))
+            if (cVWebHandlerThirdPartyApps.GetSecretForApp(appId, out string appSecret))
             {
-                Logger.Write(Services.Severity.info, 
+                Logger.Write(Severity.info, 
                     "Decrypted app secret retrieved", 
                     "GetCloudConnectorAppForPost", 316);
 
@@ -268,7 +262,7 @@ namespace GALLANIX.WebServer.Controllers
                 if (cryptoHelper.init())
                 {
                     byte[] encryptedAppSecret = cryptoHelper.EncryptStringToBytes(appSecret); 
-                    retApp.appSecretForWeb  = System.Convert.ToBase64String(encryptedAppSecret);
+                    retApp.appSecretForWeb  = Convert.ToBase64String(encryptedAppSecret);
                     retApp.appId = appId;
                     error.errorCode = 0;
                     error.errorString = "";
@@ -486,7 +480,7 @@ namespace GALLANIX.WebServer.Controllers
 		{
 			var purpose = GetConvertParameter<string>("registration", string.Empty, "GetUserspaceForMultiCommcellRegistration");
 			bool isRegistration = false;
-			if (purpose.Equals("registration", System.StringComparison.OrdinalIgnoreCase))
+			if (purpose.Equals("registration", StringComparison.OrdinalIgnoreCase))
 			{
 				isRegistration = true;
 			}

@@ -147,21 +147,21 @@ namespace GALLANIX.WebServer.Controllers
                 "GetRedirectListforUser", 184);
 
 
-            var otpFlags = 0;
+            var flags = 0;
             if (isGlobalIdpRequested)
             {
-                otpFlags |= 4;
+                flags |= 4;
             }
             if (!string.IsNullOrEmpty(webConsoleUrl))
             {
-                otpFlags |= 16;
+                flags |= 16;
             }
-            if (otpFlags == 0)
+            if (flags == 0)
             {
-                otpFlags = 3;
+                flags = 3;
             }
 			CVWebHandlerThirdPartyApps cVWebHandlerThirdPartyApps = new CVWebHandlerThirdPartyApps();
-            return Ok(cVWebHandlerThirdPartyApps.GetRedirectListforUser(userName, otpFlags, webConsoleUrl, isGlobalIdpRequested, isSAMLDistinctAppTypeRequested));
+            return Ok(cVWebHandlerThirdPartyApps.GetRedirectListforUser(userName, flags, webConsoleUrl, isGlobalIdpRequested, isSAMLDistinctAppTypeRequested));
         }
         [HttpGet("CommcellRedirect/Multicommcell")]
         public IActionResult GetServicecommcelllist()
@@ -228,13 +228,13 @@ namespace GALLANIX.WebServer.Controllers
 
             var req = new AppMsg.CCGetApplicationInfoReq();
             Logger.Write(Severity.info, "Forming Request", "GetCloudConnectorApp", 286);
-            List<String> appdIDs = new List<string>();
-            appdIDs.Add((appId == null) ? "" : appId); 
+            List<String> appIds = new List<string>();
+            appIds.Add((appId == null) ? "" : appId); 
 
             req.propLevel = AppMsg.ListPropertyLevels.kListProperties;
             req.providerId = AppMsg.CCAccountType.eAccountTypeNone;
             req.appType = AppMsg.CloudApplicationType.kCloudAppTypeControlPanel;
-            req.appIds = appdIDs;
+            req.appIds = appIds;
             Logger.Write(Severity.info, "Sending Request", "GetCloudConnectorApp", 294);
             CVWebHandlerThirdPartyApps cVWebHandlerThirdPartyApps = new CVWebHandlerThirdPartyApps();
             return Ok(cVWebHandlerThirdPartyApps.GetAllCloudConnectorApps(req, LoggedInUserId, CurrentLocaleId));

@@ -3,7 +3,6 @@ using System.Text;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
-// Jobs 19-24.
 public class ApplicationTests(WebApplicationFactory<Program> factory) : Api(factory)
 {
     [Fact]

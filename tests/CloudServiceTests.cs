@@ -1,4 +1,3 @@
-// Jobs 25-29.
 public class CloudServiceTests(WebApplicationFactory<Program> factory) : Api(factory)
 {
     [Fact]

@@ -1,4 +1,4 @@
-// Jobs 1-5, and the parameter rules that every job rests on.
+// Also the parameter rules that every action rests on.
 public class CommcellTests(WebApplicationFactory<Program> factory) : Api(factory)
 {
     [Fact]

@@ -1,6 +1,5 @@
 using System.Text;
 
-// Jobs 6-15.
 public class MultiCommcellTests(WebApplicationFactory<Program> factory) : Api(factory)
 {
     private Task<JsonNode> Register(int commcellId, string name) =>

@@ -1,4 +1,3 @@
-// Jobs 16-18.
 public class SignInTests(WebApplicationFactory<Program> factory) : Api(factory)
 {
     private const string AdminLandingPage = "https://s1.example.com";
